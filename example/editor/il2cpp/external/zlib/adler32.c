@@ -1,0 +1,1 @@
+editor/il2cpp/external/zlib/adler32.c

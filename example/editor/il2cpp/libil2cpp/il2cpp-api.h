@@ -1,0 +1,1 @@
+editor/il2cpp/libil2cpp/il2cpp-api.h

@@ -1,0 +1,1 @@
+player/Source/WindowsPlayer/WindowsPlayer/Main.cpp

@@ -1,0 +1,1 @@
+staging/Il2CppOutput/cpp/Il2CppGenericMethods.h
