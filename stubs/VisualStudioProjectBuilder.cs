@@ -1,7 +1,6 @@
 // Stand-in for the engine's Visual Studio project writer: plain MSBuild text made from the arguments.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
