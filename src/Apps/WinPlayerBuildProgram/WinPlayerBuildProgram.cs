@@ -388,8 +388,8 @@ namespace WinPlayerBuildProgram
 
             //  We exclude all files inside the "Data" folder
             string ignoreDirectory = $"{VariationDir}/Data";
-            var varationFiles = variationFolder.Files(true).Where(file => !file.IsChildOf(ignoreDirectory) && extensions.Any(file.HasExtension));
-            foreach (var file in varationFiles)
+            var variationFiles = variationFolder.Files(true).Where(file => !file.IsChildOf(ignoreDirectory) && extensions.Any(file.HasExtension));
+            foreach (var file in variationFiles)
                 yield return CopyTool.Instance().Setup(playerFilesTargetDir.Combine(file.RelativeTo(variationFolder)), file);
         }
 
