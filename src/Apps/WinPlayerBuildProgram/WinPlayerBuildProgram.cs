@@ -86,7 +86,7 @@ namespace WinPlayerBuildProgram
             return WinPlayerBuildConfig.AssetImages.FirstOrDefault(image => image.Scale == scale && image.Type == type).Path?.ToNPath();
         }
 
-        NPath PlayerFilesTargetDirectory => $"{DestinationPath.Parent}";
+        NPath PlayerFilesTargetDirectory => DestinationPath.Parent;
 
         protected override NPath GeneratedCodeLibraryExtension { get; } = ".dll";
 
@@ -258,9 +258,9 @@ namespace WinPlayerBuildProgram
 
                 Func<NPath, NPath> mapPathToProject = p => $"{il2CppProjectDir}/Source/il2cppOutput/{p.RelativeTo($"{Il2CppOutput}/cpp")}";
 
-                var copyGeneratedFilesToProject = generatedCppFiles.Select(p => Bee.Core.CopyTool.Instance().Setup(mapPathToProject(p), p)).ToArray();
+                var copyGeneratedFilesToProject = generatedCppFiles.Select(p => CopyTool.Instance().Setup(mapPathToProject(p), p)).ToArray();
 
-                var symbolFilesProject = resultIl2Cpp.SymbolFiles.Files.Select(p => Bee.Core.CopyTool.Instance().Setup(mapPathToProject(p), p)).ToArray();
+                var symbolFilesProject = resultIl2Cpp.SymbolFiles.Files.Select(p => CopyTool.Instance().Setup(mapPathToProject(p), p)).ToArray();
                 deployables.AddRange(symbolFilesProject);
 
                 var unityDataDir = $"{PlayerDataDir}/{PlayerIl2CppDataDir}";
@@ -274,7 +274,6 @@ namespace WinPlayerBuildProgram
                 NPath il2CppProjectFile = $"{IdeProjectRootDirectory}/Il2CppOutputProject/Il2CppOutputProject.vcxproj";
                 var projectXML = VisualStudioProjectBuilder.MakeProjectItems(generatedFiles, il2CppProjectFile.Parent);
 
-                var deployablesVS = deployables;
                 var il2CppProjectDeployables = new List<NPath>();
                 il2CppProjectDeployables.AddRange(linkAllFiles);
                 il2CppProjectDeployables.AddRange(copyGeneratedFilesToProject);
@@ -282,12 +281,12 @@ namespace WinPlayerBuildProgram
                 il2CppProjectDeployables.Add(FilesHelper.SetupCopyFileTo($"{il2CppProjectDir}/IL2CPP", $"{EditorConfig.EditorContentsPath}/Tools/usymtool.exe"));
 
                 var il2CppOutputDir = $"{IdeProjectRootDirectory}/{PlayerBuildConfig.ProductName}/Managed";
-                il2CppProjectDeployables.AddRange(FilesHelper.SetupCopyOfGeneratedFilesInDirectory(il2CppOutputDir, $"{LinkerOutput}"));
+                il2CppProjectDeployables.AddRange(FilesHelper.SetupCopyOfGeneratedFilesInDirectory(il2CppOutputDir, LinkerOutput));
 
-                il2CppProjectDeployables.Add( PlayerBuildProgramLibrary.VisualStudioProjectBuilder.SetupProjectFiltersFileContents(il2CppProjectFile , generatedFiles , il2CppProjectDir , "" , false));
+                il2CppProjectDeployables.Add(VisualStudioProjectBuilder.SetupProjectFiltersFileContents(il2CppProjectFile, generatedFiles, il2CppProjectDir, "", false));
                 il2CppProjectDeployables.Add(TextFile.Setup(il2CppProjectFile, VisualStudioProjectBuilder.GetIl2CppProjectFileContent(new[] { Architecture.x86, Architecture.x64, Architecture.Arm64 }, projectXML, Il2CppConfig.IDEProjectDefines, il2CppCommandLineSwitches.Append("--dont-deploy-baselib").ToArray(), "$(SolutionDir)\\build\\bin\\$(PlatformShortName)\\$(Configuration)", "$(DefaultPlatformToolset)")));
 
-                deployablesVS.AddRange(il2CppProjectDeployables);
+                deployables.AddRange(il2CppProjectDeployables);
             }
             return deployables;
         }
@@ -306,7 +305,7 @@ namespace WinPlayerBuildProgram
 
         IEnumerable<NPath> SetupVariationNativeBinaries(NPath targetBinDir, NPath sourceVariationDir, string architecture, bool developmentBuild)
         {
-            if (!(sourceVariationDir.DirectoryExists()))
+            if (!sourceVariationDir.DirectoryExists())
                 throw new DirectoryNotFoundException($"Could not find {sourceVariationDir} for building Windows Standalone player. Did you build this variation?");
 
             bool nvidiaModuleEnabled = EditorConfig.Packages.Any(x => x.Name == "com.unity.modules.nvidia");
@@ -395,7 +394,6 @@ namespace WinPlayerBuildProgram
 
         NPath SetupAppXManifest()
         {
-            NPath destinationFile = new NPath("AppxManifest.xml");
             string manifest = WindowsAppManifestTemplateProcessor.CreateManifestFromTemplate(WinPlayerBuildConfig.ManifestTemplate, AppxManifestImages);
             return SetupWriteTextToUserProject("AppxManifest.xml", manifest);
         }

@@ -67,7 +67,7 @@ namespace WinPlayerBuildProgram
                 var output = stringWriter.ToString();
                 if (output.Contains(kTmpPlaceholder))
                     throw new Exception("AppXManifest template contained unexpected image placeholders");
-                return stringWriter.ToString();
+                return output;
             }
 
             // local functions
