@@ -31,7 +31,7 @@ namespace WinPlayerBuildProgram
                 if (PlayerBuildConfig.GenerateIdeProject)
                     return $"{IdeProjectRootDirectory}/build/bin/{PlayerBuildConfig.ProductName}_Data";
 
-                // server say data folder named Data
+                // a remote deploy names its data folder Data
                 if (WinPlayerBuildConfig.WindowsBuildAndRunRemoteDeploy)
                     return $"{DestinationPath.Parent}/Data";
 
@@ -160,7 +160,7 @@ namespace WinPlayerBuildProgram
         {
             var deployables = new List<NPath>();
 
-            // IDE project files are setup seperately
+            // IDE project files are set up separately
             if (PlayerBuildConfig.GenerateIdeProject)
                 return deployables;
 
@@ -264,8 +264,8 @@ namespace WinPlayerBuildProgram
                 deployables.AddRange(symbolFilesProject);
 
                 var unityDataDir = $"{PlayerDataDir}/{PlayerIl2CppDataDir}";
-                var metaDataDest = $"{Il2CppOutput}/data";
-                var metaData = FilesHelper.SetupCopyOfGeneratedFilesInDirectory(unityDataDir, metaDataDest).ToArray();
+                var metaDataSource = $"{Il2CppOutput}/data";
+                var metaData = FilesHelper.SetupCopyOfGeneratedFilesInDirectory(unityDataDir, metaDataSource).ToArray();
                 deployables.AddRange(metaData);
 
                 var generatedFiles = new List<NPath>();
@@ -280,8 +280,8 @@ namespace WinPlayerBuildProgram
                 il2CppProjectDeployables.Add(FilesHelper.SetupCopyFileTo($"{il2CppProjectDir}/IL2CPP", $"{EditorConfig.Il2CppDir}/il2cpp_root"));
                 il2CppProjectDeployables.Add(FilesHelper.SetupCopyFileTo($"{il2CppProjectDir}/IL2CPP", $"{EditorConfig.EditorContentsPath}/Tools/usymtool.exe"));
 
-                var il2CppOutputDir = $"{IdeProjectRootDirectory}/{PlayerBuildConfig.ProductName}/Managed";
-                il2CppProjectDeployables.AddRange(FilesHelper.SetupCopyOfGeneratedFilesInDirectory(il2CppOutputDir, LinkerOutput));
+                var managedAssembliesDir = $"{IdeProjectRootDirectory}/{PlayerBuildConfig.ProductName}/Managed";
+                il2CppProjectDeployables.AddRange(FilesHelper.SetupCopyOfGeneratedFilesInDirectory(managedAssembliesDir, LinkerOutput));
 
                 il2CppProjectDeployables.Add(VisualStudioProjectBuilder.SetupProjectFiltersFileContents(il2CppProjectFile, generatedFiles, il2CppProjectDir, "", false));
                 il2CppProjectDeployables.Add(TextFile.Setup(il2CppProjectFile, VisualStudioProjectBuilder.GetIl2CppProjectFileContent(new[] { Architecture.x86, Architecture.x64, Architecture.Arm64 }, projectXML, Il2CppConfig.IDEProjectDefines, il2CppCommandLineSwitches.Append("--dont-deploy-baselib").ToArray(), "$(SolutionDir)\\build\\bin\\$(PlatformShortName)\\$(Configuration)", "$(DefaultPlatformToolset)")));
